@@ -1,0 +1,46 @@
+using System;
+
+using Microsoft.Maui;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Graphics;
+
+namespace jalsaVio;
+
+public partial class Location : ContentPage
+{
+    public Location()
+    {
+        InitializeComponent();
+        GetLocation();
+    }
+
+    /// <summary>
+    /// Async void: callers cannot await it, and a second click can start another reading while one
+    /// is pending.
+    /// </summary>
+    public async void GetLocation()
+    {
+        (double,double,double) latlng = await new BusinessObjects.AlphaFramework().GetLocation();
+        double lt = latlng.Item1;
+        double lg = latlng.Item2;
+        double alt = latlng.Item3;
+
+        // Swapping commas for dots keeps the map query valid where the culture writes decimals
+        // with a comma, e.g. 48,85 becomes 48.85.
+        lat.Text = lt.ToString().Replace(",", ".");
+        lng.Text = lg.ToString().Replace(",", ".");
+        this.alt.Text = alt.ToString().Replace(",", ".");
+
+        // Latitude and longitude fill both the ll and query parameters.
+        string loc = ("https://www.google.com/maps/search/?api=1&ll=@lat,@lng&query=@lat,@lng").Replace("@lat", lat.Text).Replace("@lng", lng.Text);
+        WV.Source = loc;
+        WV.HeightRequest = 400;
+        WV.Margin = 20;
+    }
+
+
+    private void Button_Clicked(object sender, EventArgs e)
+    {
+        GetLocation();
+    }
+}
