@@ -214,7 +214,7 @@ namespace jalsaVio
 
             public async Task<(double, double, double)> GetLocation()
             {
-                Location Location = await Geolocation.GetLocationAsync();
+                Microsoft.Maui.Devices.Sensors.Location Location = await Geolocation.GetLocationAsync();
                 int m = 0;
                 do
                 {

@@ -1,4 +1,4 @@
-using BusinessObjects.BO;
+using static jalsaVio.BusinessObjects.BO;
 
 namespace jalsaVio;
 

@@ -4,7 +4,7 @@ using Microsoft.Maui;
 using Microsoft.Maui.Controls.Hosting;
 using Microsoft.Maui.Hosting;
 using Microsoft.Maui.Storage;
-using BusinessObjects.BO;
+using static jalsaVio.BusinessObjects.BO;
 
 namespace jalsaVio;
 

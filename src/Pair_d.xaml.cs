@@ -1,6 +1,6 @@
 using System;
 using System.Data;
-using BusinessObjects.BO;
+using static jalsaVio.BusinessObjects.BO;
 
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;

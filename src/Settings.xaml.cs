@@ -1,5 +1,5 @@
-using BusinessObjects;
-using BusinessObjects.BO;
+using static jalsaVio.BusinessObjects;
+using static jalsaVio.BusinessObjects.BO;
 using static System.Net.Mime.MediaTypeNames;
 
 namespace jalsaVio;

@@ -1,5 +1,5 @@
-using BusinessObjects.AlphaFramework;
-using BusinessObjects.BO;
+using static jalsaVio.BusinessObjects.AlphaFramework;
+using static jalsaVio.BusinessObjects.BO;
 using System.Data;
 
 namespace jalsaVio;
