@@ -20,11 +20,11 @@ sealed class Screen
         string home = Path.Combine(Path.GetTempPath(), "jalsaVio-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(home);
         Environment.SetEnvironmentVariable("HOME", home);
+        Phone = new Phone();
         if (withServer)
         {
             new BusinessObjects.AlphaFramework.Server().Save(EIoTServer.ServerUrl);
         }
-        Phone = new Phone();
         Phone.Answer = alert =>
         {
             Alerts.Add(alert.Title + " " + alert.Message);
