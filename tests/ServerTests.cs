@@ -7,7 +7,7 @@ namespace jalsaVio.Tests;
 /// <summary>The jobs that talk to the server or a device, with the server's stand-in on loopback.</summary>
 public class ServerTests
 {
-    static Screen LoggedIn(string user = "demo", string blocks = "101")
+    static Screen LoggedIn(string blocks = "101")
     {
         var screen = new Screen(withServer: true);
         new BO.ApplicationID().Save("APP1");

@@ -22,7 +22,7 @@ public sealed class EIoTServer : IDisposable
 
     readonly HttpListener listener = new();
 
-    public DataSet Data { get; } = new();
+    DataSet Data { get; } = new();
 
     public EIoTServer(string dataFile)
     {
