@@ -88,7 +88,6 @@ public class PhoneTests
         var screen = new Screen();
         new BO.ZoomURL().Save("0", "https://dashboards.example/a", "A");
         new BO.ZoomURL().Save("0", "https://dashboards.example/b", "B");
-        screen.Phone.Show();
 
         screen.Accept = false;
         screen.Tap("X", 0);
@@ -105,7 +104,6 @@ public class PhoneTests
     {
         var screen = new Screen();
         new BO.ZoomURL().Save("0", "https://dashboards.example/a", "A");
-        screen.Phone.Show();
 
         screen.Tap("A");
 

@@ -82,7 +82,6 @@ public class ServerTests
     {
         var screen = LoggedIn(blocks: blocks);
         new BO.ZoomURL().Save("1", block, "Block");
-        screen.Phone.Show();
         screen.Tap("Block");
         return screen;
     }
