@@ -52,10 +52,9 @@ public partial class AddNew : ContentPage
             {
                 BusinessObjects.BO.BlocksID zoomBlocks = new BusinessObjects.BO.BlocksID();
                 string resultBlockID = zoomBlocks.Read();
-                // Saving goes ahead when the permitted list read back contains the typed ID as a
-                // substring, is empty, or is exactly "User". For example, "12" matches inside
-                // "A123".
-                if (resultBlockID.Trim().IndexOf(block.Text)>-1 || resultBlockID.Trim().Equals("") || resultBlockID.Trim().Equals("User"))
+                // Saving goes ahead when the permitted list read back (IDs split by ';') holds the
+                // typed ID, is empty, or is exactly "User".
+                if (resultBlockID.Trim().Split(';').Contains(block.Text) || resultBlockID.Trim().Equals("") || resultBlockID.Trim().Equals("User"))
                 {
                     // The picker index is saved as the kind: "1" for a block, "0" for a dashboard.
                     zoomURL.Save(mySelectedIndex.ToString(), block.Text, blockdescription.Text);

@@ -45,10 +45,10 @@ namespace jalsaVio
             {
                 try
                 {
-                    HttpClient client = new HttpClient();
+                    using HttpClient client = new HttpClient();
 
                     // Realizar la solicitud GET
-                    HttpResponseMessage response = await client.GetAsync(url);
+                    using HttpResponseMessage response = await client.GetAsync(url);
 
                     // Leer el contenido de la respuesta
                     if (response.IsSuccessStatusCode)
@@ -180,7 +180,7 @@ namespace jalsaVio
                 try
                 {
 
-                    Ping p = new Ping();
+                    using Ping p = new Ping();
                     PingOptions PO = new PingOptions();
 
                     PO.Ttl = 128;
@@ -215,6 +215,7 @@ namespace jalsaVio
             public async Task<(double, double, double)> GetLocation()
             {
                 Microsoft.Maui.Devices.Sensors.Location Location = await Geolocation.GetLocationAsync();
+                if (Location == null) { return (0, 0, 0); }
                 int m = 0;
                 do
                 {
@@ -225,7 +226,7 @@ namespace jalsaVio
                         break;
                     }
                 } while (Location.Altitude == 0 && m < 1000);
-                return ((double)Location.Latitude, (double)Location.Longitude, (double)Location.Altitude!);
+                return ((double)Location.Latitude, (double)Location.Longitude, (double)(Location.Altitude ?? 0));
             }
 
             public class Server
@@ -422,7 +423,6 @@ namespace jalsaVio
                     try
                     {
                         System.Data.DataTable dataTable = ReadZoom();
-                        new BusinessObjects.dataLayer().Clear(recid);
                         string xml = "";
                         if (dataTable.Rows.Count == 0 && dataTable.Columns.Count == 0)
                         {
@@ -450,6 +450,7 @@ namespace jalsaVio
                             dataTable.Rows.Add(newRow);
                             xml = dataTable.DataSet.GetXml();
                         }
+                        new BusinessObjects.dataLayer().Clear(recid);
                         new BusinessObjects.dataLayer().Save(xml, recid);
                     }
                     catch (Exception ex)
@@ -545,7 +546,7 @@ namespace jalsaVio
 
                     if (subsets.Count > 0)
                     {
-                        for (int i = 0; i < Set.Tables["Result"].Rows.Count; i++)
+                        for (int i = 0; i < Set.Tables["Result"]?.Rows.Count; i++)
                         {
                             DataRow row = Set.Tables["Result"].Rows[i];
                             row["id"] = row["id"] + "{" + ApplicationID_ + "}";
@@ -564,10 +565,10 @@ namespace jalsaVio
                     _values = _values.Replace("@application", application);
                     _values = _values.Replace("@id", id);
                     _values = _values.Replace("@comments", comments);
-                    _values = _values.Replace("@InterValA", InterValA.ToString());
-                    _values = _values.Replace("@InterValD", InterValD.ToString());
-                    _values = _values.Replace("@InterValP", InterValP.ToString());
-                    _values = _values.Replace("@InterValR", InterValR.ToString());
+                    _values = _values.Replace("@InterValA", InterValA.ToString().Replace(",", "."));
+                    _values = _values.Replace("@InterValD", InterValD.ToString().Replace(",", "."));
+                    _values = _values.Replace("@InterValP", InterValP.ToString().Replace(",", "."));
+                    _values = _values.Replace("@InterValR", InterValR.ToString().Replace(",", "."));
                     new BusinessObjects.dataLayer().GetDataString(new BusinessObjects.BO().URL("Controllers", "UpdateParams", _types, _values, ""));
                 }
             }
@@ -584,7 +585,7 @@ namespace jalsaVio
 
                     if (subsets.Count > 0)
                     {
-                        for (int i = 0; i < Set.Tables["Result"].Rows.Count; i++)
+                        for (int i = 0; i < Set.Tables["Result"]?.Rows.Count; i++)
                         {
                             DataRow row = Set.Tables["Result"].Rows[i];
                             row["id"] = row["id"] + "{" + ApplicationID_ + "}";
@@ -621,7 +622,7 @@ namespace jalsaVio
                     var Set = new BusinessObjects.dataLayer().GetDataSet(new BusinessObjects.BO().URL("Relays", "ReadZoomController", "[string][string]", "[" + DeviceID_ + "][" + ApplicationID_ + "]", ""));
                     if (subsets.Count > 0)
                     {
-                        for (int i = 0; i < Set.Tables["Result"].Rows.Count; i++)
+                        for (int i = 0; i < Set.Tables["Result"]?.Rows.Count; i++)
                         {
                             DataRow row =  Set.Tables["Result"].Rows[i];
                             row["id"] = row["id"] + "{" + ApplicationID_ + "}";
@@ -655,7 +656,7 @@ namespace jalsaVio
                     if (subsets.Count > 0) { ApplicationID_ = subsets[0]; FilPinID_ = FilPinID_.Replace("{" + ApplicationID_ + "}", ""); }
 
                     var Set = Read(FilPinID_, ApplicationID_);
-                    if (Set.Tables["Fields"].Rows.Count > 0)
+                    if (Set.Tables["Fields"]?.Rows.Count > 0)
                     {
                         return Set.Tables["Fields"].Rows[0]["Name"].ToString();
                     }

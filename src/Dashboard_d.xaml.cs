@@ -68,9 +68,9 @@ public partial class Dashboard_d : ContentPage
     private void CreateGridItems(int i,string txt,string type,string url)
     {
 
-        // One row of height 120 is added per item, so with N items the grid holds N rows though
-        // only about N/2 are filled.
-        myGrid.AddRowDefinition(new Microsoft.Maui.Controls.RowDefinition() { Height = 120 });
+        // One row of height 120 is added per pair of items, as two items share a row.
+        if (i % 2 == 0)
+            myGrid.AddRowDefinition(new Microsoft.Maui.Controls.RowDefinition() { Height = 120 });
 
         int columnIndex = 0;
         int rowIndex = i;

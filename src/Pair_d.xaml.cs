@@ -18,7 +18,7 @@ public partial class Pair_d : ContentPage
     {
         InitializeComponent();
         string blocks = new BlocksID().Read();
-        if (blocks.Trim().IndexOf(blockId) > -1 || blocks.Trim().Equals("") || blocks.Trim().Equals("User"))
+        if (blocks.Trim().Split(';').Contains(blockId) || blocks.Trim().Equals("") || blocks.Trim().Equals("User"))
         {
             GetData();
             return;
@@ -69,7 +69,8 @@ public partial class Pair_d : ContentPage
 
     private void CreateGridItems(int i, string id, string description, string comments, double intervalA, double intervalD, double intervalP, double intervalR, int CountSensors, int CountRelays)
     {
-        myGrid.AddRowDefinition(new RowDefinition { Height = 485 });
+        if (i % 2 == 0)
+            myGrid.AddRowDefinition(new RowDefinition { Height = 485 });
         int column = i % 2;
         int row = i / 2;
 
@@ -166,11 +167,18 @@ public partial class Pair_d : ContentPage
         Button updateButton = MakeButton("Update", 85, 20);
         updateButton.Clicked += (sender, args) =>
         {
-            Update(id, Comments.Text,
-                Convert.ToDouble(InterValA.Text),
-                Convert.ToDouble(InterValD.Text),
-                Convert.ToDouble(InterValP.Text),
-                Convert.ToDouble(InterValR.Text));
+            try
+            {
+                Update(id, Comments.Text,
+                    Convert.ToDouble(InterValA.Text),
+                    Convert.ToDouble(InterValD.Text),
+                    Convert.ToDouble(InterValP.Text),
+                    Convert.ToDouble(InterValR.Text));
+            }
+            catch (FormatException)
+            {
+                Result.Text = "The clocks must be numbers !";
+            }
         };
         myGrid.Add(updateButton, column, row);
 

@@ -110,6 +110,7 @@ public partial class Settings : ContentPage
         if (app.Length==0 && blo.Length == 0)
         {
             Msg.Text = "Application ID and Blocks are both Empty !! ";
+            return;
         }
         var resu = await
 

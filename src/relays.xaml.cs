@@ -81,11 +81,12 @@ public partial class relays : ContentPage
                                  string clickable,
                                  string pin_)
     {
-        // Every card adds one row definition of 510, and the card's cell row is i / 2.
-        myGrid.AddRowDefinition(new()
-        {
-            Height = 510
-        });
+        // Every second card adds one row definition of 510, and the card's cell row is i / 2.
+        if (i % 2 == 0)
+            myGrid.AddRowDefinition(new()
+            {
+                Height = 510
+            });
 
 
         int column = 0;

@@ -69,7 +69,8 @@ public partial class sensors : ContentPage {
         /*-------------------------------------------------
           Add RowDefinition
         --------------------------------------------------*/
-        myGrid.AddRowDefinition(new RowDefinition { Height = new GridLength(510) });
+        if (i % 2 == 0)
+            myGrid.AddRowDefinition(new RowDefinition { Height = new GridLength(510) });
 
         /*-------------------------------------------------
           Control variables for columns/rows

@@ -52,7 +52,7 @@ public partial class snet : ContentPage
             Message.Text = "Start Time: " + DateTime.Now.ToString(@"HH:mm:ss") + "\n";
 
             BusinessObjects.AlphaFramework fr = new BusinessObjects.AlphaFramework();
-            List<string> scans = fr.ScanNetwork(IPprefix.Text);
+            List<string> scans = await Task.Run(() => fr.ScanNetwork(IPprefix.Text));
 
             foreach (string s in scans)
             {

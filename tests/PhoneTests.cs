@@ -75,6 +75,10 @@ public class PhoneTests
         Assert.Contains("You do not have permissions for this block !", screen.Labels);
         Assert.IsType<AddNew>(screen.Page);
 
+        screen.Type("Enter Block Id", "10");
+        screen.Tap("Save");
+        Assert.IsType<AddNew>(screen.Page);
+
         screen.Type("Enter Block Id", "103");
         screen.Tap("Save");
         Assert.IsType<Dashboard_d>(screen.Page);
@@ -123,6 +127,10 @@ public class PhoneTests
 
             Assert.Equal(new[] { "48.85", "2.35", "35.5" }, screen.All<Entry>().Select(entry => entry.Text));
             Assert.Equal("https://www.google.com/maps/search/?api=1&ll=48.85,2.35&query=48.85,2.35", screen.WebUrl);
+
+            Environment.SetEnvironmentVariable("GPS_POSITION", "48.85,2.35");
+            screen.Tap("Get Location");
+            Assert.Equal(new[] { "48.85", "2.35", "0" }, screen.All<Entry>().Select(entry => entry.Text));
         }
         finally
         {

@@ -1,4 +1,5 @@
 using System.Data;
+using System.Globalization;
 using jalsaVio.Server;
 using static jalsaVio.BusinessObjects;
 
@@ -99,9 +100,12 @@ public class ServerTests
         Assert.Equal(new[] { "Main board", "10", "5", "60", "2", "Roof windows", "20", "10", "120", "4" }, screen.All<Editor>().Select(editor => editor.Text));
         Assert.Equal(new[] { "Update", "Sensors(2)", "Relays(2)", "Update" }, screen.Buttons);
 
-        screen = OpenBlock(block: "102");
-        Assert.Contains("You do not have permissions for this block !", screen.Labels);
-        Assert.Empty(screen.Buttons);
+        foreach (string block in new[] { "102", "10" })
+        {
+            screen = OpenBlock(block: block);
+            Assert.Contains("You do not have permissions for this block !", screen.Labels);
+            Assert.Empty(screen.Buttons);
+        }
     }
 
     [Fact]
@@ -117,6 +121,24 @@ public class ServerTests
 
         DataRow device = server.Rows("Controllers", "id", "301", "APP1").Single();
         Assert.Equal(new object[] { "Moved", "12.5", "5", "60", "2" }, new[] { "Comments", "InterValA", "InterValD", "InterValP", "InterValR" }.Select(field => device[field]));
+
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            editors[1].Text = "7,5";
+            screen.Tap("Update");
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+        Assert.Equal("7.5", server.Rows("Controllers", "id", "301", "APP1").Single()["InterValA"]);
+
+        editors[1].Text = "";
+        screen.Tap("Update");
+        Assert.Equal("The clocks must be numbers !", screen.Labels[1]);
+        Assert.Equal("7.5", server.Rows("Controllers", "id", "301", "APP1").Single()["InterValA"]);
     }
 
     [Fact]
@@ -177,6 +199,12 @@ public class ServerTests
         Assert.Equal("961{APP2}", new BO.Sensors().ReadZoomDevice("951{APP2}", "APP1").Rows.Cast<DataRow>().Single()["id"]);
         Assert.Equal("Remote pin A0", new BO.FilPin().ReadDescription("911{APP2}", "APP1"));
         Assert.Empty(new BO.Devices().ReadZoomBlock("901", "APP1").Rows);
+
+        new AlphaFramework.Server().Save(EIoTServer.ServerUrl + "missing/");
+        Assert.Null(new BO.Devices().ReadZoomBlock("901{APP2}", "APP1"));
+        Assert.Null(new BO.Sensors().ReadZoomDevice("951{APP2}", "APP1"));
+        Assert.Null(new BO.Relays().ReadZoomDevice("951{APP2}", "APP1"));
+        Assert.Equal("", new BO.FilPin().ReadDescription("911{APP2}", "APP1"));
     }
 
     [Fact]
@@ -188,6 +216,12 @@ public class ServerTests
         screen.Type("192.168.0.", "127.0.0.");
 
         screen.Tap("Get devices by ip !");
+        Button scan = screen.All<Button>().Single();
+        Assert.DoesNotContain("End Time: ", screen.All<Editor>().Single().Text);
+        for (int wait = 0; wait < 1200 && !scan.IsEnabled; wait++)
+        {
+            Thread.Sleep(100);
+        }
         string[] found = screen.All<Editor>().Single().Text.Split('\n');
         Assert.StartsWith("Start Time: ", found[0]);
         Assert.StartsWith("End Time: ", found[^1]);

@@ -215,7 +215,7 @@ public class Phone
         public void ShowSettingsUI() { }
     }
 
-    /// <summary>The GPS device: the position in GPS_POSITION, "latitude,longitude,altitude", else 0,0,0.</summary>
+    /// <summary>The GPS device: the position in GPS_POSITION, "latitude,longitude,altitude" (no altitude when left out), else 0,0,0.</summary>
     class Gps : IGeolocation
     {
         public bool IsListeningForeground => false;
@@ -229,7 +229,7 @@ public class Phone
         {
             double[] position = (Environment.GetEnvironmentVariable("GPS_POSITION") ?? "0,0,0")
                 .Split(',').Select(value => double.Parse(value, CultureInfo.InvariantCulture)).ToArray();
-            return Task.FromResult<Microsoft.Maui.Devices.Sensors.Location?>(new(position[0], position[1], position[2]));
+            return Task.FromResult<Microsoft.Maui.Devices.Sensors.Location?>(position.Length > 2 ? new(position[0], position[1], position[2]) : new(position[0], position[1]));
         }
 
         public Task<bool> StartListeningForegroundAsync(GeolocationListeningRequest request) => Task.FromResult(false);
