@@ -133,12 +133,12 @@ public class ServerTests
         {
             CultureInfo.CurrentCulture = culture;
         }
-        Assert.Equal("7.5", server.Rows("Controllers", "id", "301", "APP1").Single()["InterValA"]);
+        Assert.Equal("7.5", device["InterValA"]);
 
         editors[1].Text = "";
         screen.Tap("Update");
         Assert.Equal("The clocks must be numbers !", screen.Labels[1]);
-        Assert.Equal("7.5", server.Rows("Controllers", "id", "301", "APP1").Single()["InterValA"]);
+        Assert.Equal("7.5", device["InterValA"]);
     }
 
     [Fact]
