@@ -38,7 +38,7 @@ public partial class About : ContentPage
 					" <br>https://studio.example"+
 					" <br>";
 	}
-	private void Button_Clicked(object sender, EventArgs e)
+	private void Blog_Clicked(object sender, EventArgs e)
 	{
 		// Push navigation only works when this page is hosted inside a NavigationPage; the
 		// returned task is not awaited.

@@ -36,12 +36,12 @@ public partial class AddNew : ContentPage
         lTitle.Text = " e-IoT | ADD NEW Block";
     }
 
-    async private void Button_Clicked_1(object sender, EventArgs e)
+    async private void Cancel_Clicked(object sender, EventArgs e)
     {
         await Navigation.PopModalAsync();
     }
 
-    async private void Button_Clicked(object sender, EventArgs e)
+    async private void Save_Clicked(object sender, EventArgs e)
     {
         int mySelectedIndex = myPicker.SelectedIndex;
         if ( mySelectedIndex > 0)
@@ -90,7 +90,7 @@ public partial class AddNew : ContentPage
 
     }
 
-    private void Button_Clicked_2(object sender, EventArgs e)
+    private void Load_Clicked(object sender, EventArgs e)
     {
         if (myPicker.SelectedIndex > 0)
         {

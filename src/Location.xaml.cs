@@ -39,7 +39,7 @@ public partial class Location : ContentPage
     }
 
 
-    private void Button_Clicked(object sender, EventArgs e)
+    private void GetLocation_Clicked(object sender, EventArgs e)
     {
         GetLocation();
     }

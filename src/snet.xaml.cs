@@ -38,7 +38,7 @@ public partial class snet : ContentPage
         return str;
     }
 
-    private async void Button_Clicked_Ip(object sender, EventArgs e)
+    private async void GetDevices_Clicked(object sender, EventArgs e)
     {
         Message.Text = "Please Wait (maybe 1-2 minutes) !!";
         // The button stays disabled through the prompt and the scan, and is re-enabled on both
