@@ -30,9 +30,9 @@ public partial class About : ContentPage
 		var package = AppInfo.Current.PackageName;
 		var version = AppInfo.Current.VersionString;
 		var build = AppInfo.Current.BuildString;
-		L1.TextType = Microsoft.Maui.TextType.Html;
-		L1.HorizontalTextAlignment = Microsoft.Maui.TextAlignment.Center;
-		L1.Text = "<br>Version <strong>" + version + "</strong>"+
+		LVersion.TextType = Microsoft.Maui.TextType.Html;
+		LVersion.HorizontalTextAlignment = Microsoft.Maui.TextAlignment.Center;
+		LVersion.Text = "<br>Version <strong>" + version + "</strong>"+
 					"<br><br>https://vendor.example"+
 					" <br>info@vendor.example"+
 					" <br>https://studio.example"+

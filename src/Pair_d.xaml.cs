@@ -30,9 +30,9 @@ public partial class Pair_d : ContentPage
     {
         try
         {
-            Title.Text = "Please Wait !";
+            Heading.Text = "Please Wait !";
             Blocks.Item block = new Blocks().Read(blockId, applicationId);
-            Title.Text = block.name;
+            Heading.Text = block.name;
 
             myGrid.ColumnDefinitions.Clear();
             myGrid.ColumnDefinitions.Add(new ColumnDefinition(GridLength.Star));
@@ -58,12 +58,12 @@ public partial class Pair_d : ContentPage
             }
             else
             {
-                Title.Text = "Error on Reading Data !!";
+                Heading.Text = "Error on Reading Data !!";
             }
         }
         catch
         {
-            Title.Text = "Error on Reading Data !!";
+            Heading.Text = "Error on Reading Data !!";
         }
     }
 
@@ -187,7 +187,7 @@ public partial class Pair_d : ContentPage
             Button sensorsButton = MakeButton("Sensors(@i)".Replace("@i", CountSensors.ToString()), 105, 115);
             sensorsButton.Clicked += (sender, args) =>
             {
-                LoadSensors(id, description, Title.Text);
+                LoadSensors(id, description, Heading.Text);
             };
             myGrid.Add(sensorsButton, column, row);
         }
@@ -197,7 +197,7 @@ public partial class Pair_d : ContentPage
             Button relaysButton = MakeButton("Relays(@i)".Replace("@i", CountRelays.ToString()), 100, 230);
             relaysButton.Clicked += (sender, args) =>
             {
-                LoadRelays(id, description, Title.Text);
+                LoadRelays(id, description, Heading.Text);
             };
             myGrid.Add(relaysButton, column, row);
         }

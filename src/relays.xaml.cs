@@ -16,7 +16,7 @@ public partial class relays : ContentPage
     {
         InitializeComponent();
 
-        Title.Text = DeviceDescription;
+        Heading.Text = DeviceDescription;
         SubTitle.Text = BlockDescription;
 
         // This must be set before GetData, which reads it to load the relays.
@@ -62,11 +62,11 @@ public partial class relays : ContentPage
                                     pinDescription);
                 }
             }
-            else { Title.Text = "Error on Reading Data !!"; }
+            else { Heading.Text = "Error on Reading Data !!"; }
         }
         catch
         {
-            Title.Text = "Error on Reading Data !!";
+            Heading.Text = "Error on Reading Data !!";
         }
 
     }

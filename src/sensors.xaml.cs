@@ -14,10 +14,10 @@ public partial class sensors : ContentPage {
 
     public sensors(String ID, String DeviceDescription, String BlockDescription) {
         InitializeComponent();
-        Title.Text = DeviceDescription;
+        Heading.Text = DeviceDescription;
         SubTitle.Text = BlockDescription;
         _Device_ID = ID;
-        // The labels are set before loading, so a load error can overwrite Title with the error
+        // The labels are set before loading, so a load error can overwrite Heading with the error
         // text.
         GetData();
     }
@@ -49,11 +49,11 @@ public partial class sensors : ContentPage {
                         dt.Rows[i]["Pin"].ToString(), Convert.ToDouble(dx),
                         _pin_description);
                 }
-            } else Title.Text = "Error on Reading Data !!";
+            } else Heading.Text = "Error on Reading Data !!";
         } catch (Exception) {
             // Any failure ends the loop at that row. Cards already built for earlier rows stay on
             // the page under this title.
-            Title.Text = "Error on Reading Data !!";
+            Heading.Text = "Error on Reading Data !!";
         }
     }
     private void CreateGridItems(int i,
