@@ -50,11 +50,11 @@ public partial class AddNew : ContentPage
             // Both the ID and the description must have non-blank text after trimming.
             if ( block.Text.Trim().Length > 0 && blockdescription.Text.Trim().Length > 0 )
             {
-                BusinessObjects.BO.BlocksID zoomBlocks = new BusinessObjects.BO.BlocksID();
-                string resultBlockID = zoomBlocks.Read();
+                BusinessObjects.BO.BlocksID blocksID = new BusinessObjects.BO.BlocksID();
+                string permittedBlocks = blocksID.Read();
                 // Saving goes ahead when the permitted list read back (IDs split by ';') holds the
                 // typed ID, is empty, or is exactly "User".
-                if (resultBlockID.Trim().Split(';').Contains(block.Text) || resultBlockID.Trim().Equals("") || resultBlockID.Trim().Equals("User"))
+                if (permittedBlocks.Trim().Split(';').Contains(block.Text) || permittedBlocks.Trim().Equals("") || permittedBlocks.Trim().Equals("User"))
                 {
                     // The picker index is saved as the kind: "1" for a block, "0" for a dashboard.
                     zoomURL.Save(mySelectedIndex.ToString(), block.Text, blockdescription.Text);
@@ -94,8 +94,8 @@ public partial class AddNew : ContentPage
     {
         if (myPicker.SelectedIndex > 0)
         {
-            BusinessObjects.BO zoomURL = new BusinessObjects.BO();
-            string result = zoomURL.ReadBlockFromShortcutAsync(shortcutBlock.Text).Trim();
+            BusinessObjects.BO businessObjects = new BusinessObjects.BO();
+            string result = businessObjects.ReadBlockFromShortcut(shortcutBlock.Text).Trim();
             // A result of "/False>" counts as no data, like an empty one, and clears the target
             // field.
             if (result.Trim().Length > 0 && !result.Trim().Equals("/False>"))
@@ -111,8 +111,8 @@ public partial class AddNew : ContentPage
         }
         else
         {
-            BusinessObjects.BO zoomURL = new BusinessObjects.BO();
-            string result = zoomURL.ReadDashboardFromShortcutAsync(shortcutDashboard.Text).Trim();
+            BusinessObjects.BO businessObjects = new BusinessObjects.BO();
+            string result = businessObjects.ReadDashboardFromShortcut(shortcutDashboard.Text).Trim();
             if (result.Trim().Length > 0 && !result.Trim().Equals("/False>"))
             {
                 dashboard.Text = result;

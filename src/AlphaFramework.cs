@@ -147,7 +147,7 @@ namespace jalsaVio
                     {
                         string ip = str + i.ToString();
 
-                        if (png_(ip))
+                        if (IsReachable(ip))
                         {
                             try
                             {
@@ -175,21 +175,21 @@ namespace jalsaVio
                 return devices;
             }
 
-            public bool png_(string ip_)
+            public bool IsReachable(string ip)
             {
                 try
                 {
 
-                    using Ping p = new Ping();
-                    PingOptions PO = new PingOptions();
+                    using Ping ping = new Ping();
+                    PingOptions options = new PingOptions();
 
-                    PO.Ttl = 128;
+                    options.Ttl = 128;
                     string data = "e-IoT";
                     byte[] bdata = Encoding.ASCII.GetBytes(data);
                     int waitTime = 10;
-                    PingReply PReply = p.Send(ip_, waitTime, bdata, PO);
+                    PingReply reply = ping.Send(ip, waitTime, bdata, options);
 
-                    if (PReply.Status == IPStatus.Success) { return true; } else { return false; }
+                    if (reply.Status == IPStatus.Success) { return true; } else { return false; }
                 }
                 catch (Exception ex)
                 {
@@ -305,16 +305,16 @@ namespace jalsaVio
                         Replace("@fields", Uri.EscapeDataString(fields));
             }
 
-            public string ReadDashboardFromShortcutAsync(string sortcut)
+            public string ReadDashboardFromShortcut(string shortcut)
             {
                 var Response = "";
                 try
                 {
-                    if (sortcut.IndexOf("URL-") == -1) { sortcut = "URL-" + sortcut; }
+                    if (shortcut.IndexOf("URL-") == -1) { shortcut = "URL-" + shortcut; }
                         
                     var URL_ = "getshortcut.aspx?" +
                                "s=@shortcut";
-                    URL_ = URL_.Replace("@shortcut", Uri.EscapeDataString(sortcut));
+                    URL_ = URL_.Replace("@shortcut", Uri.EscapeDataString(shortcut));
 
                     var applicationId = new BusinessObjects.BO.ApplicationID().Read();
                     if (applicationId.Length > -1) { URL_ = URL_ + "&a=@a".Replace("@a", Uri.EscapeDataString(applicationId)); }
@@ -329,16 +329,16 @@ namespace jalsaVio
                 return Response;
             }
 
-            public string ReadBlockFromShortcutAsync(string sortcut)
+            public string ReadBlockFromShortcut(string shortcut)
             {
                 var Response = "";
                 try
                 {
-                    if (sortcut.IndexOf("BLO-") == -1) { sortcut = "BLO-" + sortcut; }
+                    if (shortcut.IndexOf("BLO-") == -1) { shortcut = "BLO-" + shortcut; }
 
                     var URL_ = "getshortcut.aspx?" +
                                "s=@shortcut";
-                    URL_ = URL_.Replace("@shortcut", Uri.EscapeDataString(sortcut));
+                    URL_ = URL_.Replace("@shortcut", Uri.EscapeDataString(shortcut));
 
                     var applicationId = new BusinessObjects.BO.ApplicationID().Read();
                     if (applicationId.Length > -1) { URL_ = URL_ + "&a=@a".Replace("@a", Uri.EscapeDataString(applicationId)); }
@@ -404,10 +404,10 @@ namespace jalsaVio
                 {
                     try
                     {
-                        DataSet Form = new DataSet("Rec");
-                        Form.ReadXml(new StringReader(new BusinessObjects.dataLayer().Read(recid)));
+                        DataSet dataSet = new DataSet("Rec");
+                        dataSet.ReadXml(new StringReader(new BusinessObjects.dataLayer().Read(recid)));
                         System.Data.DataTable dataTable = new System.Data.DataTable("Data");
-                        dataTable = Form.Tables[0];
+                        dataTable = dataSet.Tables[0];
                         return dataTable;
                     }
                     catch (Exception ex)
@@ -738,20 +738,20 @@ namespace jalsaVio
         {
             public DataSet GetDataSet(string URL)
             {
-                DataSet Form = new DataSet();
+                DataSet dataSet = new DataSet();
                 try
                 {
                     var AF = new BusinessObjects.AlphaFramework();
-                    using (StringReader StringReader = new StringReader(AF.HttpGet(URL)))
+                    using (StringReader reader = new StringReader(AF.HttpGet(URL)))
                     {
-                        Form.ReadXml(StringReader);
+                        dataSet.ReadXml(reader);
                     }
                 }
                 catch (Exception ex)
                 {
                     string message = ex.Message;
                 }
-                return Form;
+                return dataSet;
             }
 
             public string GetDataString(string URL)

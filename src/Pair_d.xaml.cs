@@ -208,9 +208,9 @@ public partial class Pair_d : ContentPage
         await Navigation.PushAsync(new sensors(Id, DeviceDescription, BlockDescription));
     }
 
-    public async void LoadRelays(string Id, string DeviceDecription, string BlockDescription)
+    public async void LoadRelays(string Id, string DeviceDescription, string BlockDescription)
     {
-        await Navigation.PushAsync(new relays(Id, DeviceDecription, BlockDescription));
+        await Navigation.PushAsync(new relays(Id, DeviceDescription, BlockDescription));
     }
 
     public async void Update(string id, string comments, double InterValA, double InterValD, double InterValP, double InterValR)
