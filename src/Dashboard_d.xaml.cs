@@ -38,7 +38,7 @@ public partial class Dashboard_d : ContentPage
 
         BusinessObjects.BO.ZoomURL dashboard = new BusinessObjects.BO.ZoomURL ();
 
-        System.Data.DataTable myValues = dashboard.ReadZoom();
+        System.Data.DataTable dashboards = dashboard.ReadZoom();
 
 
 
@@ -52,13 +52,13 @@ public partial class Dashboard_d : ContentPage
         myGrid.ColumnDefinitions.Add(new Microsoft.Maui.Controls.ColumnDefinition(Microsoft.Maui.GridLength.Star));
 
 
-        for (int loop = 0; loop < myValues.Rows.Count; loop++)
+        for (int loop = 0; loop < dashboards.Rows.Count; loop++)
         {
 
 
             // Each row needs "Description", "Type" and "URL" columns; the row position is passed
             // as the tile index.
-            CreateGridItems(loop, myValues.Rows[loop]["Description"].ToString(), myValues.Rows[loop]["Type"].ToString(), myValues.Rows[loop]["URL"].ToString());
+            CreateGridItems(loop, dashboards.Rows[loop]["Description"].ToString(), dashboards.Rows[loop]["Type"].ToString(), dashboards.Rows[loop]["URL"].ToString());
 
         }
 
@@ -138,7 +138,7 @@ public partial class Dashboard_d : ContentPage
         }, columnIndex, rowIndex);
 
 
-        Button floatingButton = new()
+        Button tileButton = new()
         {
 
             
@@ -158,12 +158,12 @@ public partial class Dashboard_d : ContentPage
 
 
 
-        floatingButton.Clicked += (sender, args) =>
+        tileButton.Clicked += (sender, args) =>
         {
             RowClicked(txt, type, url);
         };
 
-        myGrid.Add(floatingButton, columnIndex, rowIndex);
+        myGrid.Add(tileButton, columnIndex, rowIndex);
 
 
 
@@ -210,7 +210,7 @@ public partial class Dashboard_d : ContentPage
 
     }
 
-    private async void Delete(int iTmp, String txt)
+    private async void Delete(int index, String txt)
     {
 
         bool answer = await DisplayAlert("Alert !", "Delete the option ? (@i) !!".Replace("@i", txt), "Yes", "No");
@@ -221,7 +221,7 @@ public partial class Dashboard_d : ContentPage
 
 
 
-            dashboard.Delete(iTmp);
+            dashboard.Delete(index);
             CreateData();
 
         }

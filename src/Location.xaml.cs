@@ -32,8 +32,8 @@ public partial class Location : ContentPage
         this.alt.Text = alt.ToString().Replace(",", ".");
 
         // Latitude and longitude fill both the ll and query parameters.
-        string loc = ("https://www.google.com/maps/search/?api=1&ll=@lat,@lng&query=@lat,@lng").Replace("@lat", lat.Text).Replace("@lng", lng.Text);
-        WV.Source = loc;
+        string mapUrl = ("https://www.google.com/maps/search/?api=1&ll=@lat,@lng&query=@lat,@lng").Replace("@lat", lat.Text).Replace("@lng", lng.Text);
+        WV.Source = mapUrl;
         WV.HeightRequest = 400;
         WV.Margin = 20;
     }

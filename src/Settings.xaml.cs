@@ -45,29 +45,29 @@ public partial class Settings : ContentPage
     {
        string un= uname.Text;
        string pass= password.Text;
-       string p;
+       string url;
        Msg.Text = "";
         if (un.Trim().Length>0 && pass.Trim().Length > 0 )
         {
-            p = new BusinessObjects.AlphaFramework.Server().Read() + "getmethod.aspx?d=BOEEvent&c=Accounts&f=Read&t=[string][Boolean]&p=[" + Uri.EscapeDataString(un) + "][False]&fs=Fields";
+            url = new BusinessObjects.AlphaFramework.Server().Read() + "getmethod.aspx?d=BOEEvent&c=Accounts&f=Read&t=[string][Boolean]&p=[" + Uri.EscapeDataString(un) + "][False]&fs=Fields";
             
-            var list =     new dataLayer().GetDataSet(p);
-            if (list != null)
+            var account =     new dataLayer().GetDataSet(url);
+            if (account != null)
             {
                 applicationID.Text = "";
                 blocks.Text = "";
 
-                if (list.Tables.Count > 0)
+                if (account.Tables.Count > 0)
                 {
-                    if (list.Tables[0].Rows.Count > 0)
+                    if (account.Tables[0].Rows.Count > 0)
                     {
-                        if (list.Tables[0].Rows[0]["PassW"].ToString().Equals(pass))
+                        if (account.Tables[0].Rows[0]["PassW"].ToString().Equals(pass))
                         {
                            
                         
                         Msg.Text = "Login successful !";
-                        applicationID.Text = list.Tables[0].Rows[0]["Application"].ToString();
-                        blocks.Text = list.Tables[0].Rows[0]["AccountType"].ToString();
+                        applicationID.Text = account.Tables[0].Rows[0]["Application"].ToString();
+                        blocks.Text = account.Tables[0].Rows[0]["AccountType"].ToString();
                         SplitString(blocks.Text);
                         }
                         else
@@ -112,10 +112,10 @@ public partial class Settings : ContentPage
             Msg.Text = "Application ID and Blocks are both Empty !! ";
             return;
         }
-        var resu = await
+        var answer = await
 
         DisplayAlert("Confirm & Save ApplicationID, BlockIDs !", "Are you sure ?", "Yes", "No");
-        if (resu)
+        if (answer)
         {
             
             new BusinessObjects.BO.BlocksID().Save(blo);
@@ -128,10 +128,10 @@ public partial class Settings : ContentPage
     {
         if (eserver.Text.Trim().Length > 0)
         {
-            var resu = await
+            var answer = await
 
           DisplayAlert("Save Server URL !", "Are you sure ?", "Yes", "No");
-            if (resu)
+            if (answer)
             {
                 new BusinessObjects.AlphaFramework.Server().Save(eserver.Text);
             }

@@ -9,8 +9,8 @@ public partial class relays : ContentPage
     /// <summary>
     /// Read once when the page is created and reused for every read, update and run.
     /// </summary>
-    string ApplicationID = new ApplicationID().Read();
-    string d;
+    string applicationId = new ApplicationID().Read();
+    string deviceId;
 
     public relays(string ID, string DeviceDescription, string BlockDescription)
     {
@@ -20,7 +20,7 @@ public partial class relays : ContentPage
         SubTitle.Text = BlockDescription;
 
         // This must be set before GetData, which reads it to load the relays.
-        d = ID;
+        deviceId = ID;
 
         GetData();
     }
@@ -42,7 +42,7 @@ public partial class relays : ContentPage
             });
 
             // A null table and an exception both end with the same error title and no cards.
-            DataTable? dataTable = new Relays().ReadZoomDevice(d, ApplicationID);
+            DataTable? dataTable = new Relays().ReadZoomDevice(deviceId, applicationId);
 
             if (dataTable != null)
             {
@@ -50,7 +50,7 @@ public partial class relays : ContentPage
                 {
                     // The description lookup uses the raw Pin value from the row. Its result is
                     // used for display and for Run.
-                    string pinDescription = new FilPin().ReadDescription(dataTable.Rows[i]["Pin"].ToString(), ApplicationID);
+                    string pinDescription = new FilPin().ReadDescription(dataTable.Rows[i]["Pin"].ToString(), applicationId);
                     CreateGridItems(i,
                                     dataTable.Rows[i]["id"].ToString(),
                                     dataTable.Rows[i]["Description"].ToString(),
@@ -79,7 +79,7 @@ public partial class relays : ContentPage
                                  string onclick,
                                  string pin,
                                  string clickable,
-                                 string pin_)
+                                 string pinDescription)
     {
         // Every second card adds one row definition of 510, and the card's cell row is i / 2.
         if (i % 2 == 0)
@@ -307,7 +307,7 @@ public partial class relays : ContentPage
         {
             // The pin passed here is the description read from FilPin, not the raw Pin column.
             // OnClick.Text is read when the button is clicked, so unsaved edits are run too.
-            Run(OnClick.Text, ApplicationID, controller, pin_);
+            Run(OnClick.Text, applicationId, controller, pinDescription);
         };
 
         myGrid.Add(RunButton, column, row);
@@ -347,15 +347,15 @@ public partial class relays : ContentPage
     private async void Update(string id, string comments, string clickable, string onclick)
     {
         // Nothing is written unless the user confirms.
-        bool result_ = await DisplayAlert(
+        bool answer = await DisplayAlert(
         "Alert !",
         "Update the data ? !!",
         "Yes",
         "No");
 
-        if (result_)
+        if (answer)
         {
-            new Relays().Update(ApplicationID, id, comments, clickable, onclick);
+            new Relays().Update(applicationId, id, comments, clickable, onclick);
         }
     }
 
@@ -363,13 +363,13 @@ public partial class relays : ContentPage
     {
         // The code is changed and run only after confirmation. The result string is shown as it is
         // returned.
-        bool result_ = await DisplayAlert(
+        bool answer = await DisplayAlert(
         "Alert !",
         "Run Alarm Code ? !!",
         "Yes",
         "No");
 
-        if (result_)
+        if (answer)
         {
             Code = Code.Replace("<", "~");
             Code = Code.Replace("&", "`");

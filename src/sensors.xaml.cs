@@ -8,15 +8,15 @@ public partial class sensors : ContentPage {
     /// <summary>
     /// This field initializer runs before the constructor body, so the id is available to GetData.
     /// </summary>
-    string _strAppID = new ApplicationID().Read();
-    string _Device_ID;
+    string applicationId = new ApplicationID().Read();
+    string deviceId;
 
 
     public sensors(String ID, String DeviceDescription, String BlockDescription) {
         InitializeComponent();
         Heading.Text = DeviceDescription;
         SubTitle.Text = BlockDescription;
-        _Device_ID = ID;
+        deviceId = ID;
         // The labels are set before loading, so a load error can overwrite Heading with the error
         // text.
         GetData();
@@ -30,7 +30,7 @@ public partial class sensors : ContentPage {
             myGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
             myGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
 
-            DataTable dt = new Sensors().ReadZoomDevice(_Device_ID, _strAppID);
+            DataTable dt = new Sensors().ReadZoomDevice(deviceId, applicationId);
             if (dt != null) {
                 for (int i = 0; i < dt.Rows.Count; i++) {
                     string separator = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
@@ -38,16 +38,16 @@ public partial class sensors : ContentPage {
                     // becomes the current culture's separator, so "1,5" parses as 1.5 in either
                     // culture. A value with grouping, such as "1.234,5", becomes "1.234.5" and
                     // throws.
-                    decimal dx = Convert.ToDecimal(dt.Rows[i]["Filter"].ToString().Replace(",", ".").Replace(".", separator));
-                    string _pin_description = new FilPin().ReadDescription(dt.Rows[i]["Pin"].ToString(), _strAppID);
+                    decimal filter = Convert.ToDecimal(dt.Rows[i]["Filter"].ToString().Replace(",", ".").Replace(".", separator));
+                    string pinDescription = new FilPin().ReadDescription(dt.Rows[i]["Pin"].ToString(), applicationId);
                     CreateGridItems(i,
                         dt.Rows[i]["id"].ToString(),
                         dt.Rows[i]["Description"].ToString(),
                         dt.Rows[i]["Controller"].ToString(),
                         dt.Rows[i]["Comments"].ToString(),
                         dt.Rows[i]["Alarm"].ToString(),
-                        dt.Rows[i]["Pin"].ToString(), Convert.ToDouble(dx),
-                        _pin_description);
+                        dt.Rows[i]["Pin"].ToString(), Convert.ToDouble(filter),
+                        pinDescription);
                 }
             } else Heading.Text = "Error on Reading Data !!";
         } catch (Exception) {
@@ -64,7 +64,7 @@ public partial class sensors : ContentPage {
                 String alarm,
                 String pin,
                 Double filter,
-                String pin_) {
+                String pinDescription) {
 
         /*-------------------------------------------------
           Add RowDefinition
@@ -84,8 +84,8 @@ public partial class sensors : ContentPage {
         /*-------------------------------------------------
           Rounded Rectangle at the Grid Background
         --------------------------------------------------*/
-        RoundRectangle RR = new RoundRectangle();
-        RR.CornerRadius = 5;
+        RoundRectangle roundRectangle = new RoundRectangle();
+        roundRectangle.CornerRadius = 5;
 
         /*-------------------------------------------------
         | Add Feture's Border to the Grid, setting Shadow, |
@@ -95,7 +95,7 @@ public partial class sensors : ContentPage {
             Background = Brush.WhiteSmoke,
             Stroke = Brush.Transparent,
             StrokeThickness = 1,
-            StrokeShape = RR,
+            StrokeShape = roundRectangle,
             Margin = new Thickness(10, 10, 10, 10),
             Shadow = new Shadow {
                 Brush = Brush.LightGray,
@@ -254,7 +254,7 @@ public partial class sensors : ContentPage {
         // Alarm.Text is read when the button is clicked, so unsaved edits in the editor are what
         // runs.
         button.Clicked += (sender, args) => {
-            Run(Alarm.Text, _strAppID, controller, pin_);
+            Run(Alarm.Text, applicationId, controller, pinDescription);
         };
 
         // The buttons share the card's cell and are added after the card grid, so they draw on top
@@ -291,7 +291,7 @@ public partial class sensors : ContentPage {
         var result = await DisplayAlert("Alert !", "Update the data ? !!", "Yes", "No");
 
         if (result) {
-            new Sensors().Update(_strAppID, id, comments, filter, alarm);
+            new Sensors().Update(applicationId, id, comments, filter, alarm);
         }
     }
     async private void Run(string Code, string Application, string Controller, string Pin) {
