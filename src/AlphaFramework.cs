@@ -25,7 +25,7 @@ namespace jalsaVio
                 try
                 {
                     Thread thread = new Thread(async () => {
-                        content = await new AlphaFramework().HttpGetAsync(url);
+                        content = await HttpGetAsync(url);
                     });
                     thread.Start();
                 }
@@ -61,7 +61,7 @@ namespace jalsaVio
                         return "</False>";
                     }
                 }
-                catch (Exception ex)
+                catch
                 {
                     return "</False>";
                 }
@@ -168,10 +168,7 @@ namespace jalsaVio
                         }
                     }
                 }
-                catch (Exception ex)
-                {
-                    string message = ex.Message;
-                }
+                catch { }
                 return devices;
             }
 
@@ -191,9 +188,8 @@ namespace jalsaVio
 
                     if (reply.Status == IPStatus.Success) { return true; } else { return false; }
                 }
-                catch (Exception ex)
+                catch
                 {
-                    string message = ex.Message;
                     return false;
                 }
             }
@@ -214,19 +210,19 @@ namespace jalsaVio
 
             public async Task<(double, double, double)> GetLocation()
             {
-                Microsoft.Maui.Devices.Sensors.Location Location = await Geolocation.GetLocationAsync();
-                if (Location == null) { return (0, 0, 0); }
+                Microsoft.Maui.Devices.Sensors.Location location = await Geolocation.GetLocationAsync();
+                if (location == null) { return (0, 0, 0); }
                 int m = 0;
                 do
                 {
                     m++;
                     Thread.Sleep(10);
-                    if (Location.Latitude != 0 || Location.Longitude != 0)
+                    if (location.Latitude != 0 || location.Longitude != 0)
                     {
                         break;
                     }
-                } while (Location.Altitude == 0 && m < 1000);
-                return ((double)Location.Latitude, (double)Location.Longitude, (double)(Location.Altitude ?? 0));
+                } while (location.Altitude == 0 && m < 1000);
+                return (location.Latitude, location.Longitude, location.Altitude ?? 0);
             }
 
             public class Server
@@ -285,8 +281,7 @@ namespace jalsaVio
                     var URL = Host + "executecode.aspx?"+
                                      "code=" + Uri.EscapeDataString(Code);
                     var AF = new BusinessObjects.AlphaFramework();
-                    var _Code =  AF.HttpGet(URL);
-                    return _Code;
+                    return AF.HttpGet(URL);
                 }
             }
         }
@@ -406,13 +401,10 @@ namespace jalsaVio
                     {
                         DataSet dataSet = new DataSet("Rec");
                         dataSet.ReadXml(new StringReader(new BusinessObjects.dataLayer().Read(recid)));
-                        System.Data.DataTable dataTable = new System.Data.DataTable("Data");
-                        dataTable = dataSet.Tables[0];
-                        return dataTable;
+                        return dataSet.Tables[0];
                     }
-                    catch (Exception ex)
+                    catch
                     {
-                        string message = ex.Message;
                         return new DataTable("Rec");
                     }
                 }
@@ -430,7 +422,7 @@ namespace jalsaVio
                             dataTable.Columns.Add("URL", typeof(string));
                             dataTable.Columns.Add("Description", typeof(string));
 
-                            System.Data.DataRow newRow = (System.Data.DataRow)dataTable.NewRow();
+                            System.Data.DataRow newRow = dataTable.NewRow();
                             newRow["Type"] = type;
                             newRow["URL"] = URL;
                             newRow["Description"] = Description;
@@ -443,7 +435,7 @@ namespace jalsaVio
                         else
                         {
 
-                            System.Data.DataRow newRow = (System.Data.DataRow)dataTable.NewRow();
+                            System.Data.DataRow newRow = dataTable.NewRow();
                             newRow["Type"] = type;
                             newRow["URL"] = URL;
                             newRow["Description"] = Description;
@@ -453,10 +445,7 @@ namespace jalsaVio
                         new BusinessObjects.dataLayer().Clear(recid);
                         new BusinessObjects.dataLayer().Save(xml, recid);
                     }
-                    catch (Exception ex)
-                    {
-                        string message = ex.Message;
-                    }
+                    catch { }
                 }
 
                 public void Delete(int irec)
@@ -473,8 +462,7 @@ namespace jalsaVio
                             }
                         }
 
-                        string xml = "";
-                        xml = dataTable.DataSet.GetXml();
+                        string xml = dataTable.DataSet.GetXml();
                         new BusinessObjects.dataLayer().Save(xml, recid);
                     }
                     catch { }
@@ -580,7 +568,6 @@ namespace jalsaVio
                     var subsets = new BusinessObjects.AlphaFramework().ExtractSubsets(DeviceID_); 
                     if (subsets.Count > 0) { ApplicationID_ = subsets[0]; DeviceID_ = DeviceID_.Replace("{" + ApplicationID_ + "}", ""); }
 
-                    System.Data.DataTable table = new System.Data.DataTable();
                     var Set = new BusinessObjects.dataLayer().GetDataSet(new BusinessObjects.BO().URL("Sensors", "ReadZoomController", "[string][string]", "[" + DeviceID_ + "][" + ApplicationID_ + "]", ""));
 
                     if (subsets.Count > 0)
@@ -618,7 +605,6 @@ namespace jalsaVio
                     var subsets = new BusinessObjects.AlphaFramework().ExtractSubsets(DeviceID_);
                     if (subsets.Count > 0) { ApplicationID_ = subsets[0]; DeviceID_ = DeviceID_.Replace("{" + ApplicationID_ + "}", ""); }
 
-                    System.Data.DataTable table = new System.Data.DataTable();
                     var Set = new BusinessObjects.dataLayer().GetDataSet(new BusinessObjects.BO().URL("Relays", "ReadZoomController", "[string][string]", "[" + DeviceID_ + "][" + ApplicationID_ + "]", ""));
                     if (subsets.Count > 0)
                     {
@@ -747,10 +733,7 @@ namespace jalsaVio
                         dataSet.ReadXml(reader);
                     }
                 }
-                catch (Exception ex)
-                {
-                    string message = ex.Message;
-                }
+                catch { }
                 return dataSet;
             }
 
