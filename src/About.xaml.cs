@@ -26,10 +26,7 @@ public partial class About : ContentPage
 					"<br>Configure a device through its Dashboard." +
 					"<br>Loads our Blog";
 
-		var appName = AppInfo.Current.Name;
-		var package = AppInfo.Current.PackageName;
 		var version = AppInfo.Current.VersionString;
-		var build = AppInfo.Current.BuildString;
 		LVersion.TextType = Microsoft.Maui.TextType.Html;
 		LVersion.HorizontalTextAlignment = Microsoft.Maui.TextAlignment.Center;
 		LVersion.Text = "<br>Version <strong>" + version + "</strong>"+

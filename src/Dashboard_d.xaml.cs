@@ -1,6 +1,5 @@
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
-using System.Globalization;
 
 namespace jalsaVio;
 
@@ -72,12 +71,9 @@ public partial class Dashboard_d : ContentPage
         if (i % 2 == 0)
             myGrid.AddRowDefinition(new Microsoft.Maui.Controls.RowDefinition() { Height = 120 });
 
-        int columnIndex = 0;
-        int rowIndex = i;
-
         // Index 5 lands in column 1, row 2; even indices go left, odd ones right.
-        columnIndex =  i % 2; // Calculate column index
-        rowIndex = (int)  i / 2; 
+        int columnIndex = i % 2;
+        int rowIndex = i / 2;
 
         RoundRectangle rectangle = new RoundRectangle()
         {
@@ -101,7 +97,7 @@ public partial class Dashboard_d : ContentPage
                 Brush = Brush.LightGray,
                 Offset = new Point(20, 20),
                 Radius = 20,
-                Opacity =   float.Parse ("0.8", CultureInfo.InvariantCulture)
+                Opacity = 0.8f
             }
 
         }, columnIndex, rowIndex);
@@ -133,7 +129,7 @@ public partial class Dashboard_d : ContentPage
                 Brush = shadow ,
                 Offset = new Point(20, 20),
                 Radius = 20,
-                Opacity =   float.Parse( "0.8", CultureInfo.InvariantCulture )
+                Opacity = 0.8f
             }
         }, columnIndex, rowIndex);
 

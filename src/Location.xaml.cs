@@ -20,10 +20,7 @@ public partial class Location : ContentPage
     /// </summary>
     public async void GetLocation()
     {
-        (double,double,double) latlng = await new BusinessObjects.AlphaFramework().GetLocation();
-        double lt = latlng.Item1;
-        double lg = latlng.Item2;
-        double alt = latlng.Item3;
+        (double lt, double lg, double alt) = await new BusinessObjects.AlphaFramework().GetLocation();
 
         // Swapping commas for dots keeps the map query valid where the culture writes decimals
         // with a comma, e.g. 48,85 becomes 48.85.

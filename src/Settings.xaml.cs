@@ -1,15 +1,10 @@
 using static jalsaVio.BusinessObjects;
 using static jalsaVio.BusinessObjects.BO;
-using static System.Net.Mime.MediaTypeNames;
 
 namespace jalsaVio;
 
 public partial class Settings : ContentPage
 {
-    IoTDashboard d = new IoTDashboard();
-
-    IoTBlock bl = new IoTBlock();
-
     public Settings()
 	{
 		InitializeComponent();

@@ -89,13 +89,10 @@ public partial class relays : ContentPage
             });
 
 
-        int column = 0;
-        int row = i;
-
         // Cards fill two columns left to right. For example, item 5 goes to column 1, row 2.
-        column = i % 2;
+        int column = i % 2;
 
-        row = i / 2;
+        int row = i / 2;
 
         RoundRectangle roundRectangle = new()
         {
@@ -299,7 +296,7 @@ public partial class relays : ContentPage
             HeightRequest = 40,
             VerticalOptions = LayoutOptions.End,
             HorizontalOptions = LayoutOptions.Start,
-            Margin = new(20, 00, 0, 75),
+            Margin = new(20, 0, 0, 75),
             BorderWidth = 0
         };
 
@@ -319,7 +316,7 @@ public partial class relays : ContentPage
             HeightRequest = 40,
             VerticalOptions = LayoutOptions.End,
             HorizontalOptions = LayoutOptions.Start,
-            Margin = new(20, 00, 0, 25),
+            Margin = new(20, 0, 0, 25),
             BorderWidth = 0
         };
 

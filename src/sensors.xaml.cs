@@ -75,11 +75,9 @@ public partial class sensors : ContentPage {
         /*-------------------------------------------------
           Control variables for columns/rows
         --------------------------------------------------*/
-        int column = 0;
-        int row = i;
         // Cards fill two columns left to right. For example, index 5 goes to column 1, row 2.
-        column = (i) % 2;
-        row = (int)(i) / 2;
+        int column = i % 2;
+        int row = i / 2;
 
         /*-------------------------------------------------
           Rounded Rectangle at the Grid Background
@@ -101,7 +99,7 @@ public partial class sensors : ContentPage {
                 Brush = Brush.LightGray,
                 Offset = new Point(20, 20),
                 Radius = 20,
-                Opacity = float.Parse("0.8")
+                Opacity = 0.8f
             }
         }, column, row);
 
