@@ -1,5 +1,4 @@
 using static jalsaVio.BusinessObjects;
-using static jalsaVio.BusinessObjects.BO;
 
 namespace jalsaVio;
 
